@@ -1,0 +1,94 @@
+using Amazon.Auth.Map;
+using Amazon.Auth.Map.Services;
+using Amazon.Auth.Map.Services.Panda;
+using Amazon.Fuel.Common.Contracts;
+using Plugin.AmazonTokenManagement;
+using System.Threading.Tasks;
+using System;
+
+namespace Sonic.Authentication
+{
+    public interface IAmazonAuthProvider : IAuthProvider
+    {
+        Task<PandaGetUserProfileResponse> GetUserProfile();
+
+        Task<PandaRefreshAccessTokenResponse> GetSonicATZToken();
+    }
+
+    public class AmazonAuthProvider : IAmazonAuthProvider
+    {
+        static readonly string SONIC_CLIENT_ID = "CLIENT_ID_PLACEHOLDER";
+
+        private readonly IPandaService _pandaService;
+        private readonly IAuthService _authService;
+        private readonly ITokenProvider _tokenProvider;
+
+        public AmazonAuthProvider(IAuthService authService, IPandaService pandaService, ITokenProvider tokenProvider)
+        {
+            _pandaService = pandaService;
+            _authService = authService;
+            _tokenProvider = tokenProvider;
+        }
+
+        public async Task<IAccessToken> RenewAccessTokenAsync()
+        {
+            // Result rethrows a faulted renewal wrapped in an AggregateException rather than the
+            // original exception.
+            return await _authService.RenewAccessTokenAsync().ContinueWith(accessTokenTask => {
+                return new AccessToken(accessTokenTask.Result) as IAccessToken;
+            });
+        }
+
+        public async Task<IAccessToken> GetAccessTokenAsync()
+        {
+            return await _authService.GetAccessTokenAsync().ContinueWith(accessTokenTask =>
+            {
+                return new AccessToken(accessTokenTask.Result) as IAccessToken;
+            });
+        }
+
+        public async Task<AmazonUserProfile> GetUserProfileAsync(string accessToken)
+        {
+            AmazonAccessToken token = new AmazonAccessToken(accessToken);
+            // Result here likewise surfaces failures as AggregateException.
+            var userResponse = await _pandaService.GetUserProfileAsync(token).ContinueWith(userProfileTask =>
+            {
+                return userProfileTask.Result;
+            });
+
+            return new AmazonUserProfile()
+            {
+                Email = userResponse.email,
+                Name = userResponse.name,
+                PostalCode = userResponse.postal_code,
+                UserId = userResponse.user_id,
+                MobileNumber = userResponse.mobile_number
+            };
+        }
+
+        public async Task<bool> SignOutAsync()
+        {
+            return await _authService.SignOutAsync();
+        }
+
+        public IObservable<ShowAuthPortalEventArgs> ShowingAuthPortal()
+        {
+            return _authService.ShowingAuthPortal;
+        }
+
+        public async Task<PandaGetUserProfileResponse> GetUserProfile()
+        {
+            AmazonAccessToken accessToken = await _authService.GetAccessTokenAsync();
+            var response = await _pandaService.GetUserProfileAsync(accessToken);
+            
+            return response;
+        }
+
+        public async Task<PandaRefreshAccessTokenResponse> GetSonicATZToken()
+        {
+            // Exchanges the stored refresh token for an access token scoped to this client id.
+            var response = await _pandaService.GetScopedAccessTokenAsync(_tokenProvider.GetRefreshToken(), SONIC_CLIENT_ID);
+            return response;
+        }
+    }
+}
