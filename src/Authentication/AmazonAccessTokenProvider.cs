@@ -8,13 +8,6 @@ using System;
 
 namespace Sonic.Authentication
 {
-    public interface IAmazonAuthProvider : IAuthProvider
-    {
-        Task<PandaGetUserProfileResponse> GetUserProfile();
-
-        Task<PandaRefreshAccessTokenResponse> GetSonicATZToken();
-    }
-
     public class AmazonAuthProvider : IAmazonAuthProvider
     {
         static readonly string SONIC_CLIENT_ID = "CLIENT_ID_PLACEHOLDER";
