@@ -191,6 +191,10 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
             Show();
             bool networkAvailable = await _networkDetector.CheckAvailabilityAsync();
             IsNetworkAvailable = networkAvailable ? Visibility.Collapsed : Visibility.Visible;
+            if (networkAvailable)
+            {
+                LoadAuthPortal();
+            }
 
             string authToken = await _authTokenReceived.Task;
             // Hides instead of closing, and detaches Closed, so finishing sign-in does not shut
