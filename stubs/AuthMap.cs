@@ -317,14 +317,13 @@ namespace Amazon.Auth.Map.Services.Panda
     }
 
     /// <summary>
-    /// The token service, in process: accounts come from panda-accounts.txt beside this assembly, one a
+    /// The token service, in process: accounts come from panda-accounts.txt beside the binaries, one a
     /// line, tab-separated: refresh token, user_id, name, email, postal_code, mobile_number.
     /// </summary>
     public class PandaService : IPandaService
     {
         private const int AccessTokenLifetimeInSeconds = 3600;
-        private static readonly string AccountsPath =
-            Path.Combine(Path.GetDirectoryName(typeof(PandaService).Assembly.Location), "panda-accounts.txt");
+        private static readonly string AccountsPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "panda-accounts.txt");
         private readonly ConcurrentDictionary<string, string[]> _accountsByAccessToken = new ConcurrentDictionary<string, string[]>();
 
         public Task<PandaRefreshAccessTokenResponse> GetScopedAccessTokenAsync(string refreshToken, string clientId)
