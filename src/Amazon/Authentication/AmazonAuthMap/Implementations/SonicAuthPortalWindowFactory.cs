@@ -31,32 +31,39 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations
         }
 
         /// <summary>
-        /// The returned task completes only after the window closes. If the window throws,
-        /// SetResult is never reached and the task never completes.
+        /// The returned task completes only after the window closes. If the window throws, the task
+        /// faults with that exception.
         /// </summary>
         public Task<string> ShowAuthPortal()
         {
             var uiDispatcher = Application.Current.Dispatcher;
             var tcs = new TaskCompletionSource<string>();
-            // An async lambda assigned to Action is fire-and-forget: exceptions after the first
-            // await are not observed by the caller.
+            // An async lambda assigned to Action is fire-and-forget, so its exceptions reach the
+            // caller only through the task.
             Action ShowWindowAction = async () =>
             {
-                using (var authPortalWindow = new SonicAuthPortalWindow(_authPortalUrl, _domainProvider, _fraudMetadata,
-                                                _networkDetector, _authPortalBrowserRequestHandler, _metrics))
+                try
                 {
-                    // Setting the MainWindow of Application to AuthPortal Window, so that the application can still be dragged around,
-                    // provided the native window does not fall back to the background.
-                    Application.Current.MainWindow = authPortalWindow;
+                    using (var authPortalWindow = new SonicAuthPortalWindow(_authPortalUrl, _domainProvider, _fraudMetadata,
+                                                    _networkDetector, _authPortalBrowserRequestHandler, _metrics))
+                    {
+                        // Setting the MainWindow of Application to AuthPortal Window, so that the application can still be dragged around,
+                        // provided the native window does not fall back to the background.
+                        Application.Current.MainWindow = authPortalWindow;
 
-                    // Bring the Auth Window into focus once it is loaded, then
-                    // remove the topmost property in case the user switches to other windows
-                    authPortalWindow.Loaded += delegate { authPortalWindow.Topmost = true; authPortalWindow.Focus(); authPortalWindow.Topmost = false; };
+                        // Bring the Auth Window into focus once it is loaded, then
+                        // remove the topmost property in case the user switches to other windows
+                        authPortalWindow.Loaded += delegate { authPortalWindow.Topmost = true; authPortalWindow.Focus(); authPortalWindow.Topmost = false; };
                    
-                    // Disposal waits until this await finishes, so the window stays alive for the
-                    // whole sign-in.
-                    var claimCode = await authPortalWindow.ShowAuthPortal();
-                    tcs.SetResult(claimCode);
+                        // Disposal waits until this await finishes, so the window stays alive for the
+                        // whole sign-in.
+                        var claimCode = await authPortalWindow.ShowAuthPortal();
+                        tcs.SetResult(claimCode);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    tcs.TrySetException(ex);
                 }
             };
 

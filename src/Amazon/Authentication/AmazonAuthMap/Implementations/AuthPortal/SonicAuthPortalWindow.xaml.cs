@@ -48,8 +48,8 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
         private readonly TaskCompletionSource<string> _authTokenReceived = new TaskCompletionSource<string>();
         private readonly TimeSpan _timeOut = TimeSpan.FromSeconds(10);
         /// <summary>
-        /// One-shot timer restarted at each navigation start; its interval doubles on every timeout
-        /// and is never reset.
+        /// One-shot timer started at each navigation start that is let through; its interval doubles
+        /// on every timeout and is never reset.
         /// </summary>
         private Timer _timeOutTimer = new Timer();
         private readonly IDomainProvider _domainProvider;
@@ -77,8 +77,8 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
             // Any URL containing this lowercase prefix may load inside the window; other http and
             // https links open in the system browser.
             _authEndPoints.Add($"https://www.{_domainProvider.GetDomain()}/ap".ToLowerInvariant());
-            _retailPages.Add($"https://www.{_domainProvider.GetDomain()}".ToLowerInvariant());
-            _retailPages.Add(@"https://www.amazon.com");
+            _retailPages.Add($"https://www.{_domainProvider.GetDomain()}/".ToLowerInvariant());
+            _retailPages.Add(@"https://www.amazon.com/");
             _timeOutTimer.Elapsed += OnTimeOut;
             _timeOutTimer.Interval = _timeOut.TotalMilliseconds;
             _timeOutTimer.AutoReset = false;
@@ -94,6 +94,7 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
             _authPortalView.Browser.Navigated += OnFrameLoadEnd;
             _authPortalView.Browser.NewWindow += Browser_NewWindow;
             _authPortalView.Browser.NavigateError += Browser_NavigateError;
+            _timeOutTimer.SynchronizingObject = _authPortalView.Browser;
             _authPortalView.RetryButton.Click += OnRetryButton;
             _authContainer.Children.Add(_authPortalView);
         }
@@ -227,12 +228,16 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
         }
 
         /// <summary>
-        /// Popups are cancelled and the active link's href is loaded in this same browser instead.
+        /// Popups are cancelled and the active link's absolute href, if any, is loaded in this same
+        /// browser instead.
         /// </summary>
         private void Browser_NewWindow(object sender, CancelEventArgs e)
         {
-            var url = new Uri(_authPortalView.Browser.Document.ActiveElement.GetAttribute("href"));
-            _authPortalView.Browser.Navigate(url);
+            var href = _authPortalView.Browser.Document?.ActiveElement?.GetAttribute("href");
+            if (Uri.TryCreate(href, UriKind.Absolute, out var url))
+            {
+                _authPortalView.Browser.Navigate(url);
+            }
             e.Cancel = true;
         }
 
@@ -269,7 +274,6 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
             {
                 _authPortalView.Browser.ScriptErrorsSuppressed = true;
             }
-            _timeOutTimer.Start();
             if (CheckForTokenInRedirection(e.Url))
             {
                 e.Cancel = true;
@@ -284,7 +288,12 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
             }
 
             if (_authEndPoints.Any(endPoint =>
-                e.Url.ToString().ToLowerInvariant().Contains(endPoint))) return;
+                e.Url.ToString().ToLowerInvariant().Contains(endPoint)))
+            {
+                // Only a navigation that goes ahead is timed: a cancelled one raises no Navigated.
+                _timeOutTimer.Start();
+                return;
+            }
             e.Cancel = true;
             if (e.Url.Scheme == Uri.UriSchemeHttp || e.Url.Scheme == Uri.UriSchemeHttps)
             {
@@ -293,7 +302,7 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
         }
 
         /// <summary>
-        /// Raised on a timer thread, not the UI thread.
+        /// Raised on the UI thread: the timer's SynchronizingObject is the browser control.
         /// </summary>
         private void OnTimeOut(object sender, ElapsedEventArgs e)
         {
@@ -355,9 +364,8 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
 
         bool CheckForTokenInRedirection(Uri uri)
         {
-            // The whole URL is parsed as a query string, so the parameter is found whether it
-            // follows the path or not.
-            var qs = HttpUtility.ParseQueryString(uri.ToString());
+            // Only the query is parsed, so the parameter is found wherever it stands in it.
+            var qs = HttpUtility.ParseQueryString(uri.Query);
             var accessToken = qs.Get("openid.oa2.access_token");
             if (!string.IsNullOrEmpty(accessToken))
             {
