@@ -25,10 +25,9 @@ namespace Sonic.Authentication
 
         public async Task<IAccessToken> RenewAccessTokenAsync()
         {
-            // Result rethrows a faulted renewal wrapped in an AggregateException rather than the
-            // original exception.
+            // GetResult rethrows a faulted renewal as the original exception.
             return await _authService.RenewAccessTokenAsync().ContinueWith(accessTokenTask => {
-                return new AccessToken(accessTokenTask.Result) as IAccessToken;
+                return new AccessToken(accessTokenTask.GetAwaiter().GetResult()) as IAccessToken;
             });
         }
 
@@ -36,17 +35,17 @@ namespace Sonic.Authentication
         {
             return await _authService.GetAccessTokenAsync().ContinueWith(accessTokenTask =>
             {
-                return new AccessToken(accessTokenTask.Result) as IAccessToken;
+                return new AccessToken(accessTokenTask.GetAwaiter().GetResult()) as IAccessToken;
             });
         }
 
         public async Task<AmazonUserProfile> GetUserProfileAsync(string accessToken)
         {
             AmazonAccessToken token = new AmazonAccessToken(accessToken);
-            // Result here likewise surfaces failures as AggregateException.
+            // GetResult here likewise rethrows the original exception.
             var userResponse = await _pandaService.GetUserProfileAsync(token).ContinueWith(userProfileTask =>
             {
-                return userProfileTask.Result;
+                return userProfileTask.GetAwaiter().GetResult();
             });
 
             return new AmazonUserProfile()

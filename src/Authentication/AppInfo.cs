@@ -14,7 +14,7 @@ namespace Sonic.Authentication
 
 		/// <summary>
 		/// Falls back in order: hardware UUID hash, disk serial hash, machine GUID, then a random
-		/// GUID that changes on every read.
+		/// GUID kept for the life of the process.
 		/// </summary>
 		public string DeviceSerialId
 		{
@@ -47,7 +47,7 @@ namespace Sonic.Authentication
 				catch { }
 
 				if (string.IsNullOrEmpty(id)) {
-					id = Guid.NewGuid().ToString("N");
+					id = FallbackId;
 				}
 
 				// Combined with the Windows user name, so each user on one machine gets a
@@ -58,14 +58,16 @@ namespace Sonic.Authentication
 			}
 		}
 
+		private static readonly string FallbackId = Guid.NewGuid().ToString("N");
+
 		public string DeviceName => "WelbeTor";
 
 		public bool RegisterDeviceNameWithPanda => false;
 
 		/// <summary>
-		/// Depends on the process working directory, which can change between launches.
+		/// The application's own folder, whatever the working directory it was started from.
 		/// </summary>
-		public string LocalStoragePath => System.Environment.CurrentDirectory;
+		public string LocalStoragePath => AppDomain.CurrentDomain.BaseDirectory;
 
 		public string HttpUserAgentName => "WelbeTor";
 	}
