@@ -27,7 +27,7 @@ namespace Sonic.Authentication
         {
             // GetResult rethrows a faulted renewal as the original exception.
             return await _authService.RenewAccessTokenAsync().ContinueWith(accessTokenTask => {
-                return new AccessToken(accessTokenTask.GetAwaiter().GetResult()) as IAccessToken;
+                return new AccessToken(accessTokenTask.GetAwaiter().GetResult());
             });
         }
 
@@ -35,7 +35,7 @@ namespace Sonic.Authentication
         {
             return await _authService.GetAccessTokenAsync().ContinueWith(accessTokenTask =>
             {
-                return new AccessToken(accessTokenTask.GetAwaiter().GetResult()) as IAccessToken;
+                return new AccessToken(accessTokenTask.GetAwaiter().GetResult());
             });
         }
 
@@ -71,16 +71,13 @@ namespace Sonic.Authentication
         public async Task<PandaGetUserProfileResponse> GetUserProfile()
         {
             AmazonAccessToken accessToken = await _authService.GetAccessTokenAsync();
-            var response = await _pandaService.GetUserProfileAsync(accessToken);
-            
-            return response;
+            return await _pandaService.GetUserProfileAsync(accessToken);
         }
 
         public async Task<PandaRefreshAccessTokenResponse> GetSonicATZToken()
         {
             // Exchanges the stored refresh token for an access token scoped to this client id.
-            var response = await _pandaService.GetScopedAccessTokenAsync(_tokenProvider.GetRefreshToken(), SONIC_CLIENT_ID);
-            return response;
+            return await _pandaService.GetScopedAccessTokenAsync(_tokenProvider.GetRefreshToken(), SONIC_CLIENT_ID);
         }
     }
 }

@@ -7,17 +7,14 @@ namespace Sonic.Authentication
 	{
 		public static byte[] ToHash(this string content, string hashName, Encoding encoding)
 		{
-			var contentBytes = encoding.GetBytes(content);
-			var hash = contentBytes.ToHash(hashName);
-			return hash;
+			return encoding.GetBytes(content).ToHash(hashName);
 		}
 
 		public static byte[] ToHash(this byte[] content, string hashName)
 		{
 			using (var hashAlgorithm = CreateHashAlgorithm(hashName))
 			{
-				var hash = hashAlgorithm.ComputeHash(content);
-				return hash;
+				return hashAlgorithm.ComputeHash(content);
 			}
 		}
 

@@ -106,7 +106,7 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
         /// </summary>
         public void Dispose()
         {
-            Dispatcher.Invoke((Action)delegate
+            Dispatcher.Invoke(delegate
             {
                 Close();
                 // Close raises Closed first, so OnAuthPortalWindowClosed still runs here and can
