@@ -366,7 +366,7 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations.AuthPortal
         {
             // Only the query is parsed, so the parameter is found wherever it stands in it.
             var qs = HttpUtility.ParseQueryString(uri.Query);
-            var accessToken = qs.Get("openid.oa2.access_token");
+            var accessToken = qs.Get(Constants.AuthTokenParamKey);
             if (!string.IsNullOrEmpty(accessToken))
             {
                 _authTokenReceived.TrySetResult(accessToken);
