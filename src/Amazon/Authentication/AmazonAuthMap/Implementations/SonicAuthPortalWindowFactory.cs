@@ -57,8 +57,8 @@ namespace Sonic.Amazon.Authentication.AmazonAuthMap.Implementations
                    
                         // Disposal waits until this await finishes, so the window stays alive for the
                         // whole sign-in.
-                        var claimCode = await authPortalWindow.ShowAuthPortal();
-                        tcs.SetResult(claimCode);
+                        var authToken = await authPortalWindow.ShowAuthPortal();
+                        tcs.SetResult(authToken);
                     }
                 }
                 catch (Exception ex)
